@@ -107,7 +107,7 @@ namespace Quadalin
         public bool IsDraggable(UIElement draggedElt)
         {
             var item = draggedElt as Item;
-            return item != null && (item.Tag is ItemInfo);
+            return item != null && !item.IsLocked && (item.Tag is ItemInfo);
         }
 
         #endregion
@@ -124,7 +124,7 @@ namespace Quadalin
         {
             get
             {
-                return dndBehavior == DragAndDropBehavior.Move
+                return dndBehavior == DragAndDropBehavior.MoveOrSwitchToCopy
                     ? DragDropEffects.Move
                     : DragDropEffects.Copy;
             }
@@ -132,19 +132,45 @@ namespace Quadalin
 
         public void OnDropCompleted(IDataObject obj, Point dropPoint)
         {
+            Action<object, Item> assignPropertyAction = (o, item) =>
+            {
+                if (item != null)
+                    AnimatedPanel.SetPreferredPosition(item, dropPoint);
+            };
             var itemInfo = obj.GetData(ItemInfoFormat.Name) as ItemInfo;
             if (itemInfo != null)
             {
-                Action<object, Item> assignPropertyAction = (o, item) =>
-                {
-                    if (item != null)
-                        AnimatedPanel.SetPreferredPosition(item, dropPoint);
-                };
                 var msg = new NotificationMessage<ItemInfo, Item>(this, DockViewModel.Notifications.AddDraggedItem,
                     itemInfo, assignPropertyAction) { TargetType = typeof(DockViewModel) };
                 Messenger.Default.Send(msg);
+                finalized = true;
+                return;
             }
-            finalized = true;
+
+            // Dropped files and folders become items. Where the drop may copy, the dock keeps its
+            // own copy, so a move reported to the source loses nothing.
+            if (!obj.GetDataPresent(DataFormats.FileDrop))
+                return;
+            var keepCopy = (GetFeedbackEffects(obj) & DragDropEffects.Copy) != 0;
+            foreach (var path in (string[])obj.GetData(DataFormats.FileDrop))
+            {
+                var itemPath = keepCopy ? CopyToItemsFolder(path) : path;
+                var info = new ItemInfo(typeof(Item), itemPath) { DisplayName = Path.GetFileNameWithoutExtension(path) };
+                var msg = new NotificationMessage<ItemInfo, Item>(this, DockViewModel.Notifications.AddDraggedItem,
+                    info, assignPropertyAction) { TargetType = typeof(DockViewModel) };
+                Messenger.Default.Send(msg);
+            }
+        }
+
+        private static string CopyToItemsFolder(string path)
+        {
+            Directory.CreateDirectory(DockViewModel.ItemsFolderPath);
+            var copy = DockViewModel.GetFreePath(DockViewModel.ItemsFolderPath, Path.GetFileName(path));
+            if (Directory.Exists(path))
+                Microsoft.VisualBasic.FileIO.FileSystem.CopyDirectory(path, copy);
+            else
+                File.Copy(path, copy);
+            return copy;
         }
 
         /// <summary>
