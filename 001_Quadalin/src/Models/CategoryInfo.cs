@@ -24,8 +24,9 @@ namespace Quadalin.Models
 
 
         public CategoryInfo(string iconPath)
-            : base(typeof(Category), iconPath)
+            : base(typeof(Category))
         {
+            IconPath = iconPath != null ? new Uri(iconPath, UriKind.RelativeOrAbsolute) : null;
             Guid newId;
             do
             {
@@ -70,7 +71,7 @@ namespace Quadalin.Models
         }
 
         [Bindable(true, BindingDirection.OneWay)]
-        public IList<ItemInfo> CategoryItems
+        public ObservableCollection<ItemInfo> CategoryItems
         {
             get { return _items; }
         }

@@ -17,7 +17,6 @@ namespace Quadalin.Models
     [Author("John Doe", Version = 1.0)]
     public sealed class UpdatePackage : ObservableObject
     {
-        private static readonly Uri UpdateBaseUri = new Uri("http://updates.example/api/updates/", UriKind.Absolute);
         private const string UpdateInfoContentKey = "UpdateInformationContent";
 
         private HttpClient client;
@@ -92,7 +91,8 @@ namespace Quadalin.Models
                 throw new ArgumentNullException("requestUri");
             }
 
-            client = new HttpClient() { BaseAddress = UpdateBaseUri };
+            // The service's address is a setting, read at each request.
+            client = new HttpClient() { BaseAddress = new Uri(Quadalin.Properties.Settings.Default.UpdateServiceUri, UriKind.Absolute) };
 
             // Clear all existing headers and add our preferred header
             client.DefaultRequestHeaders.Accept.Clear();

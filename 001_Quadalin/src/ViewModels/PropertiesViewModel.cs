@@ -308,7 +308,7 @@ namespace Quadalin.ViewModels
                 // current values.
                 RevealMode = (RevealMode)Enum.Parse(typeof(RevealMode), Settings.Default.RevealMode, true);
 
-                DragAndDropBehavior = Settings.Default.ReverseDnDBehavior ? DragAndDropBehavior.Reverse : DragAndDropBehavior.Default;
+                DragAndDropBehavior = Settings.Default.ReverseDnDBehavior ? DragAndDropBehavior.MoveOrSwitchToCopy : DragAndDropBehavior.CopyOrSwitchToMove;
 
                 // RevealMode is loaded before ScreenPosition, so OnScreenPositionChanged tests the
                 // loaded reveal mode when it decides whether bring-into-view may be turned back
@@ -353,11 +353,11 @@ namespace Quadalin.ViewModels
                 }
                 ShowShadows = Settings.Default.ShowShadows;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // Any failure while loading shows one corrupted-settings notice and leaves the
-                // partly loaded values in place. The exception is not rethrown.
-                AppNotifications.SettingsCorruptedError.Show();
+                // Any failure while loading shows one corrupted-settings notice, with its reason,
+                // and leaves the partly loaded values in place. The exception is not rethrown.
+                AppNotifications.SettingsCorruptedError.Show(ex.Message);
             }
         }
 
