@@ -358,7 +358,7 @@ namespace Quadalin.ViewModels
         private void OnPositionChanged(PropertyChangedMessage<Edge> message)
         {
             if (message.PropertyName == "ScreenPosition")
-                Position = message.NewValue;
+                ChangePosition(message.NewValue);
         }
 
         private void OnRevealModeChanged(PropertyChangedMessage<RevealMode> message)
@@ -388,7 +388,7 @@ namespace Quadalin.ViewModels
                 ShowIndicators = settings.ShowIndicators;
                 LockItems = settings.LockItems;
                 DragAndDropBehavior = settings.ReverseDnDBehavior ? DragAndDropBehavior.MoveOrSwitchToCopy : DragAndDropBehavior.CopyOrSwitchToMove;
-                Position = (Edge)Enum.Parse(typeof(Edge), settings.Position, true);
+                ChangePosition((Edge)Enum.Parse(typeof(Edge), settings.Position, true));
                 EnableDragging = settings.DragEnabled;
                 RevealMode = (RevealMode)Enum.Parse(typeof(RevealMode), settings.RevealMode, true);
                 IconSize = settings.IconSize;
@@ -466,7 +466,7 @@ namespace Quadalin.ViewModels
 
         /// <summary>
         /// Bound two-way to the dock, which sets it when the user drags the dock to another edge;
-        /// each change is sent on as "DockPosition".
+        /// that change is kept in Settings at once.
         /// </summary>
         [Bindable(true, BindingDirection.TwoWay)]
         public Edge Position
@@ -474,13 +474,25 @@ namespace Quadalin.ViewModels
             get { return _position; }
             set
             {
-                if (value == _position)
+                if (!ChangePosition(value))
                     return;
-                var oldValue = _position;
-                _position = value;
-                OnPropertyChanged("Position");
-                Messenger.Default.Send(new PropertyChangedMessage<Edge>(this, "DockPosition", oldValue, value));
+                Settings.Default.Position = value.ToString();
+                Settings.Default.Save();
             }
+        }
+
+        /// <summary>
+        /// Each change is sent on as "DockPosition".
+        /// </summary>
+        private bool ChangePosition(Edge value)
+        {
+            if (value == _position)
+                return false;
+            var oldValue = _position;
+            _position = value;
+            OnPropertyChanged("Position");
+            Messenger.Default.Send(new PropertyChangedMessage<Edge>(this, "DockPosition", oldValue, value));
+            return true;
         }
 
         [Bindable(true, BindingDirection.OneWay)]
