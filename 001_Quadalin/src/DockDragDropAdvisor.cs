@@ -71,18 +71,7 @@ namespace Quadalin
         {
             var itemInfo = draggedElt.GetValue(FrameworkElement.TagProperty) as ItemInfo;
             if (itemInfo != null)
-            {
-                // Called with the re-created Item so it returns to where the drag began; a null
-                // item is ignored.
-                Action<object, Item> assignPropertyAction = (o, item) =>
-                {
-                    if (item != null)
-                        AnimatedPanel.SetPreferredPosition(item, dragStartPoint);
-                };
-                var msg = new NotificationMessage<ItemInfo, Item>(this, DockViewModel.Notifications.AddDraggedItem,
-                    itemInfo, assignPropertyAction) { TargetType = typeof(DockViewModel) };
-                Messenger.Default.Send(msg);
-            }
+                AddDraggedItem(itemInfo, dragStartPoint);
             finalized = true;
         }
 
@@ -132,17 +121,10 @@ namespace Quadalin
 
         public void OnDropCompleted(IDataObject obj, Point dropPoint)
         {
-            Action<object, Item> assignPropertyAction = (o, item) =>
-            {
-                if (item != null)
-                    AnimatedPanel.SetPreferredPosition(item, dropPoint);
-            };
             var itemInfo = obj.GetData(ItemInfoFormat.Name) as ItemInfo;
             if (itemInfo != null)
             {
-                var msg = new NotificationMessage<ItemInfo, Item>(this, DockViewModel.Notifications.AddDraggedItem,
-                    itemInfo, assignPropertyAction) { TargetType = typeof(DockViewModel) };
-                Messenger.Default.Send(msg);
+                AddDraggedItem(itemInfo, dropPoint);
                 finalized = true;
                 return;
             }
@@ -155,11 +137,24 @@ namespace Quadalin
             foreach (var path in (string[])obj.GetData(DataFormats.FileDrop))
             {
                 var itemPath = keepCopy ? CopyToItemsFolder(path) : path;
-                var info = new ItemInfo(typeof(Item), itemPath) { DisplayName = Path.GetFileNameWithoutExtension(path) };
-                var msg = new NotificationMessage<ItemInfo, Item>(this, DockViewModel.Notifications.AddDraggedItem,
-                    info, assignPropertyAction) { TargetType = typeof(DockViewModel) };
-                Messenger.Default.Send(msg);
+                AddDraggedItem(new ItemInfo(typeof(Item), itemPath) { DisplayName = Path.GetFileNameWithoutExtension(path) }, dropPoint);
             }
+        }
+
+        /// <summary>
+        /// Asks the dock to add the item; the re-created Item then takes the slot nearest position.
+        /// A null item is ignored.
+        /// </summary>
+        private void AddDraggedItem(ItemInfo itemInfo, Point position)
+        {
+            Action<object, Item> assignPropertyAction = (o, item) =>
+            {
+                if (item != null)
+                    AnimatedPanel.SetPreferredPosition(item, position);
+            };
+            var msg = new NotificationMessage<ItemInfo, Item>(this, DockViewModel.Notifications.AddDraggedItem,
+                itemInfo, assignPropertyAction) { TargetType = typeof(DockViewModel) };
+            Messenger.Default.Send(msg);
         }
 
         private static string CopyToItemsFolder(string path)
