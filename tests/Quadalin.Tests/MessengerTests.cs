@@ -93,12 +93,20 @@ namespace Quadalin.Tests
         public void CollectedReceiverIsSkipped()
         {
             // Registered from a thread that ends, so no stack still holds the receiver.
-            var thread = new Thread(() => Messenger.Default.Register<NotificationMessage<CollectedPayload>>(new CollectedReceiver().OnCollected));
+            WeakReference collected = null;
+            var thread = new Thread(() =>
+            {
+                var receiver = new CollectedReceiver();
+                collected = new WeakReference(receiver);
+                Messenger.Default.Register<NotificationMessage<CollectedPayload>>(receiver.OnCollected);
+            });
             thread.Start();
             thread.Join();
-            GC.Collect();
-            GC.WaitForPendingFinalizers();
-            GC.Collect();
+            for (var i = 0; i < 10 && collected.IsAlive; i++)
+            {
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+            }
 
             // Send skips the dead entry, then queues a sweep on the dispatcher; Mono's WindowsBase
             // has no BeginInvoke with a priority, so there that last step throws.
