@@ -92,6 +92,7 @@ namespace Quadalin
                         }
                         // Returning here skips base.OnStartup and the theme setup for the instance
                         // that is closing.
+                        this.StartupUri = null;
                         Application.Current.Shutdown();
                         return;
                     }
