@@ -341,7 +341,8 @@ namespace Quadalin.ViewModels
                 case "Theme": Theme = message.NewValue + "Style"; break;
                 case "HoverEffect": HoverEffect = message.NewValue; break;
                 case "ClickEffect": ClickEffect = message.NewValue; break;
-                // The dialog offers "Drop shadow"; the dock keeps "DropShadow".
+                // The dialog offers "Drop shadow"; the dock keeps "Dropshadow", which Item and the
+                // dialog match ignoring case.
                 case "IconEffect":
                     if (!App.IsTrial && message.NewValue != null)
                         IconEffect = Regex.Replace(message.NewValue, " ", "");
@@ -566,7 +567,7 @@ namespace Quadalin.ViewModels
         }
 
         /// <summary>
-        /// Without spaces, as stored: "InvertColors", "Ripple", "DropShadow" or "None".
+        /// Without spaces, as stored, in any letter case: "InvertColors", "Ripple", "DropShadow" or "None".
         /// </summary>
         [Bindable(true, BindingDirection.OneWay)]
         public string IconEffect
