@@ -2,6 +2,7 @@ namespace Quadalin.ControlLibrary
 {
     using System;
     using System.Runtime.InteropServices;
+    using System.Text;
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Input;
@@ -19,7 +20,8 @@ namespace Quadalin.ControlLibrary
     public class Dock : Window
     {
         /// <summary>
-        /// How much of a hidden dock stays on screen for the mouse to touch.
+        /// How much of a hidden dock's content, past its transparent margin, stays on screen for
+        /// the mouse to touch.
         /// </summary>
         private const double HiddenStrip = 2;
 
@@ -47,6 +49,7 @@ namespace Quadalin.ControlLibrary
 
         private readonly DispatcherTimer intellihideTimer;
         private bool isHidden;
+        private Point shownLocation;
 
         public Dock()
         {
@@ -107,21 +110,27 @@ namespace Quadalin.ControlLibrary
             MoveTo(GetLocation(isHidden), false);
         }
 
+        /// <summary>
+        /// Shown, the dock sits on the work area's edge; hidden, it goes past the screen's edge,
+        /// so it covers no taskbar, leaving a strip of its content on screen.
+        /// </summary>
         private Point GetLocation(bool hidden)
         {
             var area = SystemParameters.WorkArea;
+            var content = Content as FrameworkElement;
+            var margin = content == null ? new Thickness() : content.Margin;
             var centredLeft = area.Left + (area.Width - ActualWidth) / 2;
             var centredTop = area.Top + (area.Height - ActualHeight) / 2;
             switch (Position)
             {
                 case Edge.Left:
-                    return new Point(hidden ? area.Left - ActualWidth + HiddenStrip : area.Left, centredTop);
+                    return new Point(hidden ? HiddenStrip + margin.Right - ActualWidth : area.Left, centredTop);
                 case Edge.Top:
-                    return new Point(centredLeft, hidden ? area.Top - ActualHeight + HiddenStrip : area.Top);
+                    return new Point(centredLeft, hidden ? HiddenStrip + margin.Bottom - ActualHeight : area.Top);
                 case Edge.Right:
-                    return new Point(hidden ? area.Right - HiddenStrip : area.Right - ActualWidth, centredTop);
+                    return new Point(hidden ? SystemParameters.PrimaryScreenWidth - HiddenStrip - margin.Left : area.Right - ActualWidth, centredTop);
                 case Edge.Bottom:
-                    return new Point(centredLeft, hidden ? area.Bottom - HiddenStrip : area.Bottom - ActualHeight);
+                    return new Point(centredLeft, hidden ? SystemParameters.PrimaryScreenHeight - HiddenStrip - margin.Top : area.Bottom - ActualHeight);
                 default:
                     return new Point(Left, Top);
             }
@@ -221,8 +230,11 @@ namespace Quadalin.ControlLibrary
                 hidden = false;
             if (hidden == isHidden)
                 return;
+            if (hidden)
+                shownLocation = GetLocation(false);
             isHidden = hidden;
-            MoveTo(GetLocation(hidden), true);
+            // A dock made to roam while hidden comes back where it was last shown.
+            MoveTo(hidden || Position != Edge.Roaming ? GetLocation(hidden) : shownLocation, true);
         }
 
         protected override void OnMouseEnter(MouseEventArgs e)
@@ -246,8 +258,9 @@ namespace Quadalin.ControlLibrary
         }
 
         /// <summary>
-        /// Hides the dock while the foreground window overlaps where it shows, unless the mouse is
-        /// over it.
+        /// Hides the dock while another window overlaps where it shows, unless the mouse is over
+        /// it. The desktop, and windows that only touch the dock, as the taskbar on its edge, don't
+        /// hide it.
         /// </summary>
         private void OnIntellihideTick(object sender, EventArgs e)
         {
@@ -260,7 +273,7 @@ namespace Quadalin.ControlLibrary
 
             var foreground = GetForegroundWindow();
             NativeRect rect;
-            if (foreground == source.Handle || !GetWindowRect(foreground, out rect))
+            if (foreground == source.Handle || IsDesktop(foreground) || !GetWindowRect(foreground, out rect))
             {
                 SetHidden(false);
                 return;
@@ -269,7 +282,15 @@ namespace Quadalin.ControlLibrary
             var toDevice = source.CompositionTarget.TransformToDevice;
             var shown = GetLocation(false);
             var dockRect = new Rect(toDevice.Transform(shown), toDevice.Transform(new Point(shown.X + ActualWidth, shown.Y + ActualHeight)));
-            SetHidden(dockRect.IntersectsWith(new Rect(rect.Left, rect.Top, rect.Right - rect.Left, rect.Bottom - rect.Top)));
+            var overlap = Rect.Intersect(dockRect, new Rect(rect.Left, rect.Top, rect.Right - rect.Left, rect.Bottom - rect.Top));
+            SetHidden(overlap.Width >= 1 && overlap.Height >= 1);
+        }
+
+        private static bool IsDesktop(IntPtr hwnd)
+        {
+            var className = new StringBuilder(32);
+            GetClassName(hwnd, className, className.Capacity);
+            return className.ToString() == "Progman" || className.ToString() == "WorkerW";
         }
 
         private void SendToBottom()
@@ -298,6 +319,9 @@ namespace Quadalin.ControlLibrary
 
         [DllImport("user32.dll")]
         private static extern IntPtr GetForegroundWindow();
+
+        [DllImport("user32.dll", CharSet = CharSet.Unicode)]
+        private static extern int GetClassName(IntPtr hWnd, StringBuilder className, int maxCount);
 
         [DllImport("user32.dll")]
         private static extern bool GetWindowRect(IntPtr hWnd, out NativeRect rect);
