@@ -422,14 +422,15 @@ namespace Quadalin.ViewModels
             if (result == null || !result.Value)
                 return;
 
-            // Auto-start is not part of Settings, so Reset does not cover it. The default is
-            // written here, turning auto-start on if it is off, before the rest is reloaded.
-            if (!App.AutoStart) RunAtStartup = true;
             // Reset and reload happen only after the user confirms; a closed or cancelled dialog
             // returns above. Reloading sends every changed value to the dock and marks the
             // settings as modified.
             Settings.Default.Reset();
             LoadSettings();
+            // Auto-start is not part of Settings, so Reset does not cover it. The default is
+            // set here, turning auto-start on if it is off, after the reload, which reads the
+            // Run key that is written only when the dialog closes.
+            if (!App.AutoStart) RunAtStartup = true;
         }
         #endregion
 
