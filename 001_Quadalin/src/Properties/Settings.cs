@@ -154,10 +154,11 @@ namespace Quadalin.Properties
         #region Application settings
 
         /// <summary>
-        /// The update service's base address; UpdatePackage reads it when it sends a request.
+        /// The update service's base address; UpdatePackage reads it when it sends a request. It
+        /// is HTTPS because the answer carries XAML that the update dialog parses.
         /// </summary>
         [ApplicationScopedSetting]
-        [DefaultSettingValue("http://updates.example/api/updates/")]
+        [DefaultSettingValue("https://updates.example/api/updates/")]
         public string UpdateServiceUri
         {
             get { return (string)this["UpdateServiceUri"]; }
