@@ -123,7 +123,19 @@ namespace Quadalin.Models
                     httpResponse.Content.ReadAsStringAsync().ContinueWith((t) =>
                     {
                         // Obtain the update information contained inside the returned XAML markup
-                        object content = ExtractUpdateInformationContent(t.Result);
+                        object content;
+                        try
+                        {
+                            content = ExtractUpdateInformationContent(t.Result);
+                        }
+                        catch (Exception exception)
+                        {
+                            // An empty body, malformed XML or markup that does not parse ends the
+                            // download with its error.
+                            LastDownloadError = (exception is AggregateException) ? exception.InnerException : exception;
+                            OnDownloadUpdateInfoCompleted(DependencyProperty.UnsetValue);
+                            return;
+                        }
 
                         // The Dispatcher here represents the main UI window dispatcher.
                         Application.Current.Dispatcher.BeginInvoke(
@@ -187,7 +199,8 @@ namespace Quadalin.Models
 
             if (!string.IsNullOrEmpty(dto.Description))
             {
-                Application.Current.Dispatcher.BeginInvoke(
+                // Invoke, unlike BeginInvoke, hands a parse error back to this thread.
+                Application.Current.Dispatcher.Invoke(
                     new Action(() =>
                         {
                             ResourceDictionary rs = XamlReader.Parse(dto.Description) as ResourceDictionary;
@@ -196,7 +209,7 @@ namespace Quadalin.Models
                                 content = rs[UpdateInfoContentKey];
                             }
                         }
-                )).Wait();
+                ));
             }
 
             return content;
