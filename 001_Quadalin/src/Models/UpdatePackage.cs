@@ -103,9 +103,10 @@ namespace Quadalin.Models
 
         private void DownloadUpdateInfoComplete(Task<HttpResponseMessage> httpTask)
         {
-            if(httpTask.Exception != null)
+            // A request that times out is canceled and has no Exception.
+            if(httpTask.Status != TaskStatus.RanToCompletion)
             {
-                LastDownloadError = httpTask.Exception.InnerException;
+                LastDownloadError = (httpTask.Exception != null) ? httpTask.Exception.InnerException : new TaskCanceledException(httpTask);
                 OnDownloadUpdateInfoCompleted(DependencyProperty.UnsetValue);
             }
             else
