@@ -157,6 +157,7 @@ namespace Quadalin.Models
                 }
                 else
                 {
+                    LastDownloadError = new HttpRequestException(string.Format("The update service answered {0} ({1}).", (int)httpResponse.StatusCode, httpResponse.ReasonPhrase));
                     OnDownloadUpdateInfoCompleted(DependencyProperty.UnsetValue);
                 }
             }
