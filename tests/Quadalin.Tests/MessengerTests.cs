@@ -18,15 +18,23 @@ namespace Quadalin.Tests
         private sealed class UnregisterPayload { }
         private sealed class CollectedPayload { }
         private sealed class SentPayload { }
+        private sealed class ShiftPayload { }
 
         private sealed class Receiver
         {
-            public int Targeted, Tokened, Untokened, Unregistered;
+            public int Targeted, Tokened, Untokened, Unregistered, Shifted;
+            public Receiver Unregisters;
 
             public void OnTargeted(NotificationMessage<TargetedPayload> message) { Targeted++; }
             public void OnTokened(NotificationMessage<TokenPayload> message) { Tokened++; }
             public void OnUntokened(NotificationMessage<TokenPayload> message) { Untokened++; }
             public void OnUnregistered(NotificationMessage<UnregisterPayload> message) { Unregistered++; }
+            public void OnShifted(NotificationMessage<ShiftPayload> message)
+            {
+                Shifted++;
+                if (Unregisters != null)
+                    Messenger.Default.Unregister(Unregisters);
+            }
         }
 
         private sealed class OtherReceiver
@@ -87,6 +95,22 @@ namespace Quadalin.Tests
             Messenger.Default.Send(new NotificationMessage<UnregisterPayload>(this, Notification, null));
 
             Assert.Equal(1, receiver.Unregistered);
+        }
+
+        [Fact]
+        public void HandlerThatUnregistersAnotherLeavesEachCalledOnce()
+        {
+            var first = new Receiver();
+            var second = new Receiver();
+            var last = new Receiver { Unregisters = first };
+            Messenger.Default.Register<NotificationMessage<ShiftPayload>>(first.OnShifted);
+            Messenger.Default.Register<NotificationMessage<ShiftPayload>>(second.OnShifted);
+            Messenger.Default.Register<NotificationMessage<ShiftPayload>>(last.OnShifted);
+
+            Messenger.Default.Send(new NotificationMessage<ShiftPayload>(this, Notification, null));
+
+            Assert.Equal(1, last.Shifted);
+            Assert.Equal(1, second.Shifted);
         }
 
         [Fact]

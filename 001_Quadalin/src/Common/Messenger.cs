@@ -261,8 +261,9 @@ namespace Quadalin.Common
 
                 this.cache.TryGetValue(type, out list);
 
-                // Iterates backwards so a handler that unregisters entries at lower indices does
-                // not shift the ones still to be visited.
+                // Iterates backwards over a copy, so a handler that registers or unregisters
+                // entries does not shift the ones still to be visited.
+                list = list.ToList();
                 for (var i = list.Count - 1; i > -1; i--)
                 {
                     if (list[i].Key != token)
