@@ -19,16 +19,18 @@ namespace Quadalin.Tests
         private sealed class CollectedPayload { }
         private sealed class SentPayload { }
         private sealed class ShiftPayload { }
+        private sealed class KeepPayload { }
 
         private sealed class Receiver
         {
-            public int Targeted, Tokened, Untokened, Unregistered, Shifted;
+            public int Targeted, Tokened, Untokened, Unregistered, Shifted, Kept;
             public Receiver Unregisters;
 
             public void OnTargeted(NotificationMessage<TargetedPayload> message) { Targeted++; }
             public void OnTokened(NotificationMessage<TokenPayload> message) { Tokened++; }
             public void OnUntokened(NotificationMessage<TokenPayload> message) { Untokened++; }
             public void OnUnregistered(NotificationMessage<UnregisterPayload> message) { Unregistered++; }
+            public void OnKept(NotificationMessage<KeepPayload> message) { Kept++; }
             public void OnShifted(NotificationMessage<ShiftPayload> message)
             {
                 Shifted++;
@@ -95,6 +97,21 @@ namespace Quadalin.Tests
             Messenger.Default.Send(new NotificationMessage<UnregisterPayload>(this, Notification, null));
 
             Assert.Equal(1, receiver.Unregistered);
+        }
+
+        [Fact]
+        public void UnregisteringAHandlerKeepsTheSameMethodOfAnotherReceiver()
+        {
+            var first = new Receiver();
+            var second = new Receiver();
+            Messenger.Default.Register<NotificationMessage<KeepPayload>>(first.OnKept);
+            Messenger.Default.Register<NotificationMessage<KeepPayload>>(second.OnKept);
+
+            Messenger.Default.Unregister<NotificationMessage<KeepPayload>>(second.OnKept);
+            Messenger.Default.Send(new NotificationMessage<KeepPayload>(this, Notification, null));
+
+            Assert.Equal(1, first.Kept);
+            Assert.Equal(0, second.Kept);
         }
 
         [Fact]

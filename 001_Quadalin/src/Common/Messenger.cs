@@ -133,8 +133,8 @@ namespace Quadalin.Common
         }
 
         /// <summary>
-        /// Removes only the first entry with an equal token and method; the target is not compared.
-        /// Unknown types are ignored.
+        /// Removes only the first entry with an equal token, target and method. Unknown types are
+        /// ignored.
         /// </summary>
         public void Unregister<TMessage>(object token, Action<TMessage> responseAction)
             where TMessage : Message
@@ -161,7 +161,7 @@ namespace Quadalin.Common
                 {
                     if (list[i].Key == token)
                     {
-                        if (list[i].Value.Method == responseAction.Method)
+                        if (list[i].Value.Method == responseAction.Method && list[i].Value.Target == responseAction.Target)
                         {
                             list.RemoveAt(i);
                             break;
