@@ -149,12 +149,10 @@ namespace Quadalin.Tests
                 GC.WaitForPendingFinalizers();
             }
 
-            // Send skips the dead entry, then queues a sweep on the dispatcher; Mono's WindowsBase
-            // has no BeginInvoke with a priority, so there that last step throws.
-            var error = Record.Exception(() => Messenger.Default.Send(new NotificationMessage<CollectedPayload>(this, Notification, null)));
+            // Send skips the dead entry, then sweeps it at once, since this thread has no dispatcher.
+            Messenger.Default.Send(new NotificationMessage<CollectedPayload>(this, Notification, null));
 
             Assert.Equal(0, CollectedReceiver.Calls);
-            Assert.True(error == null || error is NotImplementedException);
         }
 
         [Fact]

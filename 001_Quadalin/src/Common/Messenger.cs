@@ -317,7 +317,8 @@ namespace Quadalin.Common
 
         /// <summary>
         /// The pending flag stops a second sweep from being queued while one is waiting. The sweep
-        /// runs on the dispatcher of whichever thread asked for it.
+        /// runs on the dispatcher of whichever thread asked for it, or at once on a thread that
+        /// has none, where a new dispatcher would never run it.
         /// </summary>
         private void RequestCleanup()
         {
@@ -326,9 +327,16 @@ namespace Quadalin.Common
                 return;
             }
 
+            var dispatcher = Dispatcher.FromThread(System.Threading.Thread.CurrentThread);
+            if (dispatcher == null)
+            {
+                this.CleanupCore();
+                return;
+            }
+
             this.isCleanupPending = true;
 
-            Dispatcher.CurrentDispatcher.BeginInvoke(
+            dispatcher.BeginInvoke(
                 new Action(() =>
                 {
                     this.CleanupCore();
