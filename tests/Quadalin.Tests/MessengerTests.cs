@@ -49,9 +49,10 @@ namespace Quadalin.Tests
 
         private sealed class CollectedReceiver
         {
-            public static int Calls;
+            public static int Calls, StaticCalls;
 
             public void OnCollected(NotificationMessage<CollectedPayload> message) { Calls++; }
+            public static void OnStatic(NotificationMessage<CollectedPayload> message) { StaticCalls++; }
         }
 
         [Fact]
@@ -131,8 +132,9 @@ namespace Quadalin.Tests
         }
 
         [Fact]
-        public void CollectedReceiverIsSkipped()
+        public void SweepDropsCollectedReceiversAndKeepsStaticHandlers()
         {
+            Messenger.Default.Register<NotificationMessage<CollectedPayload>>(CollectedReceiver.OnStatic);
             // Registered from a thread that ends, so no stack still holds the receiver.
             WeakReference collected = null;
             var thread = new Thread(() =>
@@ -151,8 +153,10 @@ namespace Quadalin.Tests
 
             // Send skips the dead entry, then sweeps it at once, since this thread has no dispatcher.
             Messenger.Default.Send(new NotificationMessage<CollectedPayload>(this, Notification, null));
+            Messenger.Default.Send(new NotificationMessage<CollectedPayload>(this, Notification, null));
 
             Assert.Equal(0, CollectedReceiver.Calls);
+            Assert.Equal(2, CollectedReceiver.StaticCalls);
         }
 
         [Fact]

@@ -346,8 +346,8 @@ namespace Quadalin.Common
         }
 
         /// <summary>
-        /// Removes every entry whose IsAlive is false, including static handlers, whose target is
-        /// always null.
+        /// Removes every entry whose target has been collected. Static handlers, whose target is
+        /// always null, stay.
         /// </summary>
         private void CleanupCore()
         {
@@ -363,7 +363,7 @@ namespace Quadalin.Common
                     {
                         var weakDelegate = list[i].Value;
 
-                        if (weakDelegate.IsAlive)
+                        if (weakDelegate.IsAlive || weakDelegate.Method.IsStatic)
                         {
                             continue;
                         }
