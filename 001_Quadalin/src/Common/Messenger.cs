@@ -12,7 +12,7 @@ namespace Quadalin.Common
     /// <summary>
     /// Process-wide message bus keyed by message type. Each entry pairs a token with a weak
     /// delegate, so registering never keeps a recipient alive; dead entries are swept later on the
-    /// dispatcher at idle priority.
+    /// dispatcher at idle priority, or at once on a thread that has no dispatcher.
     /// </summary>
     [Author("Sample Author", Version = 1)]
     public sealed class Messenger
