@@ -107,7 +107,7 @@ namespace Quadalin.ViewModels
 		/// </summary>
 		public Guid BoundCategoryGuid
 		{
-			// Before binding this returns Guid.Empty.
+			// Before binding and after closing this returns Guid.Empty.
 			get { return (isBound) ? (CategoryInfo.CategoryGuid) : (Guid.Empty); }
 		}
 
@@ -370,6 +370,7 @@ namespace Quadalin.ViewModels
 			/* Release all previously acquired objects.
 			 */
 			CategoryInfo = null;
+			isBound = false;
 		}
 
 		private void OnBindCategory(NotificationMessage<CategoryInfo> message)
