@@ -6,8 +6,9 @@ namespace Shell32
     using System.Runtime.InteropServices;
 
     /// <summary>
-    /// Partial dispatch view of the Shell folder item. The GUID and DispIds must match the Shell32
-    /// type library exactly.
+    /// Partial view of the Shell folder item's dual interface. The GUID and DispIds must match the
+    /// Shell32 type library exactly, and the _VtblGap methods hold the vtable slots of the members
+    /// left out (Application, Parent and Path).
     /// </summary>
     [ComImport]
     [Guid("FAC32C80-CBE4-11CE-8350-444553540000")]
@@ -15,6 +16,8 @@ namespace Shell32
     [TypeIdentifier]
     public interface FolderItem
     {
+        void _VtblGap1_2();
+
         [DispId(0)]
         string Name
         {
@@ -28,6 +31,8 @@ namespace Shell32
             [param: MarshalAs(UnmanagedType.BStr)]
             set;
         }
+
+        void _VtblGap2_1();
 
         /// <summary>
         /// Returns an IDispatch that can be cast to a shell link interface such as IShellLinkDual2.
@@ -43,8 +48,9 @@ namespace Shell32
     }
 
     /// <summary>
-    /// Only the members used here are declared; DispIds identify them, so declaration order does
-    /// not matter for late-bound calls.
+    /// Only the members used here are declared, in the dual interface's vtable order, which
+    /// early-bound calls use; the _VtblGap methods hold the slots of the others (Description,
+    /// WorkingDirectory, Hotkey, Resolve and SetIconLocation).
     /// </summary>
     [ComImport]
     [Guid("317EE249-F12E-11D2-B1E4-00C04F8EEB3E")]
@@ -65,6 +71,8 @@ namespace Shell32
             set;
         }
 
+        void _VtblGap1_4();
+
         [DispId(1610743814)]
         string Arguments
         {
@@ -78,6 +86,8 @@ namespace Shell32
             [param: MarshalAs(UnmanagedType.BStr)]
             set;
         }
+
+        void _VtblGap2_2();
 
         /// <summary>
         /// Holds a Win32 show-window value, e.g. normal, minimized or maximized.
@@ -94,12 +104,15 @@ namespace Shell32
             set;
         }
 
+        void _VtblGap3_1();
+
         /// <summary>
         /// Returns the icon index; the icon's file path comes back in pbs.
         /// </summary>
         [DispId(1610743821)]
         [MethodImpl(MethodImplOptions.InternalCall)]
         int GetIconLocation([MarshalAs(UnmanagedType.BStr)] out string pbs);
+        void _VtblGap4_1();
         [DispId(1610743823)]
         [MethodImpl(MethodImplOptions.InternalCall)]
         void Save([In][MarshalAs(UnmanagedType.Struct), Optional] object vWhere);
