@@ -207,8 +207,9 @@ namespace Quadalin
             return new Image
             {
                 Source = imgSource,
-                Width = imgSource.PixelWidth,
-                Height = imgSource.PixelHeight,
+                // The bitmap's own size, in device-independent units like the item's.
+                Width = imgSource.Width,
+                Height = imgSource.Height,
                 Opacity = 0.6
             };
         }
@@ -267,9 +268,9 @@ namespace Quadalin
                 dpiY = dpiY * source.CompositionTarget.TransformToDevice.M22;
             }
 
-            // Sizes are rounded up so fractional bounds are not cut off. For example, a width of
-            // 47.3 gives 48.
-            var bitmap = new RenderTargetBitmap((int) Math.Ceiling(size.Width), (int) Math.Ceiling(size.Height), dpiX, dpiY, PixelFormats.Pbgra32);
+            // Sizes are scaled to device pixels and rounded up so fractional bounds are not cut
+            // off. For example, a width of 47.3 gives 48 pixels at 96 DPI and 71 at 144 DPI.
+            var bitmap = new RenderTargetBitmap((int) Math.Ceiling(size.Width * dpiX / 96), (int) Math.Ceiling(size.Height * dpiY / 96), dpiX, dpiY, PixelFormats.Pbgra32);
             var visual = new DrawingVisual();
             using (DrawingContext ctx = visual.RenderOpen())
             {
