@@ -42,6 +42,13 @@ namespace Quadalin.Models
 
             _type = itemType;
 
+            // FilePath holds only absolute file URIs, so a relative path is taken from the
+            // current directory.
+            if (filePath != null && !filePath.IsAbsoluteUri)
+            {
+                filePath = new Uri(Path.GetFullPath(filePath.OriginalString), UriKind.Absolute);
+            }
+
             if (filePath != null && (filePath.IsAbsoluteUri && filePath.IsFile))
             {
                 if (System.IO.File.Exists(filePath.LocalPath))
