@@ -18,7 +18,7 @@ using Quadalin.Models;
 using Quadalin.Properties;
 using Quadalin.Attributes;
 using Quadalin.Views;
-using PropertyChangedMessage = Quadalin.Common.PropertyChangedMessage<Quadalin.ControlLibrary.Edge>;
+using ScreenPositionChangedMessage = Quadalin.Common.PropertyChangedMessage<Quadalin.ControlLibrary.Edge>;
 using RevealModeChangedMessage = Quadalin.Common.PropertyChangedMessage<Quadalin.ControlLibrary.RevealMode>;
 
 namespace Quadalin.ViewModels
@@ -130,7 +130,7 @@ namespace Quadalin.ViewModels
             RestoreDefaultsCommand = new RelayCommand<object>(RestoreDefaultsExecute);
 
             SetRevealModeCommand = new RelayCommand<RevealMode>(SetRevealModeExecute);
-            Messenger.Default.Register<PropertyChangedMessage>(OnScreenPositionChanged);
+            Messenger.Default.Register<ScreenPositionChangedMessage>(OnScreenPositionChanged);
             Messenger.Default.Register<RevealModeChangedMessage>(OnRevealModeChanged);
 
             CheckForUpdatesCommand = new RelayCommand<object>(CheckForUpdatesExecute);
@@ -211,7 +211,7 @@ namespace Quadalin.ViewModels
                     IsBringIntoViewEnabled = true;
             }
 
-            var message = new PropertyChangedMessage(this, "ScreenPosition", oldValue, newValue) { TargetType = typeof(DockViewModel) };
+            var message = new ScreenPositionChangedMessage(this, "ScreenPosition", oldValue, newValue) { TargetType = typeof(DockViewModel) };
             Messenger.Default.Send(message);
         }
 
@@ -361,7 +361,7 @@ namespace Quadalin.ViewModels
             }
         }
 
-        void OnScreenPositionChanged(PropertyChangedMessage message)
+        void OnScreenPositionChanged(ScreenPositionChangedMessage message)
         {
             // Only position changes that come from the dock are accepted. Values sent by this view
             // model are marked with itself as the source, and they use the name "ScreenPosition"
