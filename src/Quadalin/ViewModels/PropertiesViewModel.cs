@@ -822,17 +822,17 @@ namespace Quadalin.ViewModels
         {
             // Only one update window is allowed. An existing one is restored if minimized and
             // brought to the front instead of opening a second.
-            var browser = Application.Current.Windows.OfType<AppUpdateDialogBox>().FirstOrDefault();
-            if (browser != null)
+            var updateDlg = Application.Current.Windows.OfType<AppUpdateDialogBox>().FirstOrDefault();
+            if (updateDlg != null)
             {
-                if (browser.WindowState == WindowState.Minimized)
-                    browser.WindowState = WindowState.Normal;
-                browser.Activate();
+                if (updateDlg.WindowState == WindowState.Minimized)
+                    updateDlg.WindowState = WindowState.Normal;
+                updateDlg.Activate();
             }
             else
             {
-                browser = new AppUpdateDialogBox { Owner = Application.Current.MainWindow };
-                browser.Show();
+                updateDlg = new AppUpdateDialogBox { Owner = Application.Current.MainWindow };
+                updateDlg.Show();
             }
         }
         #endregion
