@@ -7,8 +7,6 @@ namespace Quadalin.Common
     using System.Windows.Input;
     using Quadalin.Attributes;
 
-    using TargetPropertyType = System.Windows.Input.ICommand;
-
     /// <summary>
     /// Trigger action that runs an ICommand, either the Command property or a property named
     /// CommandName found by reflection on the associated element's DataContext.
