@@ -27,12 +27,11 @@ namespace Quadalin.Models
             : base(typeof(Category))
         {
             IconPath = iconPath != null ? new Uri(iconPath, UriKind.RelativeOrAbsolute) : null;
-            Guid newId;
             do
             {
-                _id = newId = Guid.NewGuid();
+                _id = Guid.NewGuid();
             }
-            while (newId == Guid.Empty);
+            while (_id == Guid.Empty);
 
             _items = new ObservableCollection<ItemInfo>();
         }
