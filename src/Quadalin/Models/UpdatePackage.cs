@@ -53,8 +53,7 @@ namespace Quadalin.Models
             // we want UpdatePackage to support.
             System.Reflection.Assembly mainAssembly = System.Reflection.Assembly.GetEntryAssembly();
             object[] customAttrs = mainAssembly.GetCustomAttributes(typeof(System.Reflection.AssemblyProductAttribute), false);
-            string productName = (customAttrs.Length != 0) ? (((customAttrs[0] as System.Reflection.AssemblyProductAttribute) == null) ?
-                mainAssembly.GetName().Name : (customAttrs[0] as System.Reflection.AssemblyProductAttribute).Product) : mainAssembly.GetName().Name;
+            string productName = (customAttrs.Length != 0) ? ((System.Reflection.AssemblyProductAttribute)customAttrs[0]).Product : mainAssembly.GetName().Name;
             var version = mainAssembly.GetName().Version;
 
             productName = productName.Replace(" ", "").ToLower(); // URIs cannot contain whitespace
