@@ -298,10 +298,10 @@ namespace Quadalin
             var bitmap = new BitmapImage(new Uri("pack://application:,,,/Resources/Cursors/movetodesktop.png"));
             var encoder = new PngBitmapEncoder();
             encoder.Frames.Add(BitmapFrame.Create(bitmap));
-            using (var p = new MemoryStream())
+            using (var stream = new MemoryStream())
             {
-                encoder.Save(p);
-                using (var temp = new System.Drawing.Bitmap(p))
+                encoder.Save(stream);
+                using (var temp = new System.Drawing.Bitmap(stream))
                 {
                     MoveToDesktopCursor = CursorUtilities.CreateCursor(temp, 0, 0);
                 }
